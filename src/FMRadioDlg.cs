@@ -91,8 +91,21 @@ namespace FMRadio.Main
         {
             return GetInstance()._wbMain.Document.InvokeScript(funcName,paras);
         }
+        private bool _newWindow3Hooked;
         private void OnDocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
+            // The browser's ActiveX object exists once a page has loaded. Links the page opens in
+            // a new window go to OnNewWindow3, hooked once.
+            if (_newWindow3Hooked)
+            {
+                return;
+            }
+            try
+            {
+                ((SHDocVw.WebBrowser)_wbMain.ActiveXInstance).NewWindow3 += new SHDocVw.DWebBrowserEvents2_NewWindow3EventHandler(OnNewWindow3);
+                _newWindow3Hooked = true;
+            }
+            catch (Exception) { }
         }
         public void OnNewWindow3(ref object ppDisp, ref bool Cancel, uint dwFlags, string bstrUrlContext, string bstrUrl)
         {
