@@ -46,6 +46,7 @@ namespace FMRadio.Tests
             });
         }
 
+        // Touching the class runs the static constructor once.
         public static void Start()
         {
         }
