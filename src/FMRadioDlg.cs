@@ -126,7 +126,7 @@ namespace FMRadio.Main
             if (reg != null)
             {
                 browserProg = reg.GetValue("Progid").ToString();
-                reg = null;
+                reg.Close();
             }
             if (!string.IsNullOrEmpty(browserProg))
             {
@@ -134,7 +134,7 @@ namespace FMRadio.Main
                 if (reg != null)
                 {
                     browserCmd = reg.GetValue("").ToString();
-                    reg = null;
+                    reg.Close();
                 }
             }
             if (string.IsNullOrEmpty(browserCmd))
@@ -143,7 +143,7 @@ namespace FMRadio.Main
                 if (reg != null)
                 {
                     browserCmd = reg.GetValue("").ToString();
-                    reg = null;
+                    reg.Close();
                 }
             }
             if (!string.IsNullOrEmpty(browserCmd))
@@ -169,7 +169,7 @@ namespace FMRadio.Main
         {
             GetRadiosDelegate d = new GetRadiosDelegate(GetRadiosDo);
             // The work runs on a pool thread. GetRadiosDone calls EndInvoke, which rethrows there
-            // any exception from GetRadiosDo.
+            // any exception from GetRadiosDo; it is caught, as one left unhandled ends the process.
             d.BeginInvoke(new AsyncCallback(GetRadiosDone), d);
         }
         private static void GetRadiosDo()
@@ -179,6 +179,7 @@ namespace FMRadio.Main
             if (radios.Count == 0)
             {
                 GetInstance().Invoke(new CallJSDelegate(CallJS), new object[] { "GetRadios_Fail", new object[] { } });
+                return;
             }
             string str_radios_html = "";
             foreach (var v in radios)
@@ -196,7 +197,11 @@ namespace FMRadio.Main
         private static void GetRadiosDone(IAsyncResult ar)
         {
             GetRadiosDelegate d = ar.AsyncState as GetRadiosDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
         public delegate void GetAlbumsDelegate();
         public void GetAlbums()
@@ -211,6 +216,7 @@ namespace FMRadio.Main
             if(albums.Count == 0)
             {
                 GetInstance().Invoke(new CallJSDelegate(CallJS), new object[] { "GetAlbums_Fail", new object[] { } });
+                return;
             }
             string str_albums_html = "";
             foreach (var v in albums)
@@ -226,7 +232,11 @@ namespace FMRadio.Main
         private static void GetAlbumsDone(IAsyncResult ar)
         {
             GetAlbumsDelegate d = ar.AsyncState as GetAlbumsDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
 
 
@@ -260,7 +270,11 @@ namespace FMRadio.Main
         private static void GetListDone(IAsyncResult ar)
         {
             GetListDelegate d = ar.AsyncState as GetListDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
 
         public delegate void GetBookmarkDelegate();
@@ -292,7 +306,11 @@ namespace FMRadio.Main
         private static void GetBookmarkDone(IAsyncResult ar)
         {
             GetBookmarkDelegate d = ar.AsyncState as GetBookmarkDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
 
         
@@ -324,7 +342,11 @@ namespace FMRadio.Main
         private static void GetDownloadDone(IAsyncResult ar)
         {
             GetDownloadDelegate d = ar.AsyncState as GetDownloadDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
         
         public delegate void InitItemsDelegate();
@@ -391,7 +413,11 @@ namespace FMRadio.Main
         private static void InitItemsDone(IAsyncResult ar)
         {
             InitItemsDelegate d = ar.AsyncState as InitItemsDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
 
         public void OnHeaderMouseDown()
@@ -463,7 +489,11 @@ namespace FMRadio.Main
         private static void GetRadioInfoDone(IAsyncResult ar)
         {
             GetRadioInfoDelegate d = ar.AsyncState as GetRadioInfoDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
 
         public delegate void GetAlbumInfoDelegate(string albumId, string jsCallback);
@@ -508,7 +538,11 @@ namespace FMRadio.Main
         private static void GetAlbumInfoDone(IAsyncResult ar)
         {
             GetAlbumInfoDelegate d = ar.AsyncState as GetAlbumInfoDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
 
         public delegate void SaveListDelegate(string list);
@@ -537,7 +571,11 @@ namespace FMRadio.Main
         private static void SaveListDone(IAsyncResult ar)
         {
             SaveListDelegate d = ar.AsyncState as SaveListDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
         public delegate void SaveBookmarkDelegate(string bookmark);
         public void SaveBookmark(string bookmark)
@@ -562,7 +600,11 @@ namespace FMRadio.Main
         private static void SaveBookmarkDone(IAsyncResult ar)
         {
             SaveBookmarkDelegate d = ar.AsyncState as SaveBookmarkDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
 
         public delegate void SaveDownloadDelegate(string download);
@@ -588,7 +630,11 @@ namespace FMRadio.Main
         private static void SaveDownloadDone(IAsyncResult ar)
         {
             SaveDownloadDelegate d = ar.AsyncState as SaveDownloadDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
 
         public void AddItem(string itemId)
@@ -646,7 +692,11 @@ namespace FMRadio.Main
         private static void RemoveAllItemsDone(IAsyncResult ar)
         {
             RemoveAllItemsDelegate d = ar.AsyncState as RemoveAllItemsDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
 
         public string GetItemImage(string itemId)
@@ -687,7 +737,11 @@ namespace FMRadio.Main
         private static void PlayItemDone(IAsyncResult ar)
         {
             PlayItemDelegate d = ar.AsyncState as PlayItemDelegate;
-            d.EndInvoke(ar);
+            try
+            {
+                d.EndInvoke(ar);
+            }
+            catch (Exception) { }
         }
         private void OnUpdateTimer() {
             // Position and duration are truncated to whole numbers before reaching the page.
