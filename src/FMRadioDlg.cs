@@ -643,7 +643,7 @@ namespace FMRadio.Main
             {
                 // The download is started and not awaited, with no completion callback. Only
                 // exceptions thrown while starting it are swallowed.
-                HttpUtil.AsyncHttpDownload(ItemManager.GetItemAudioUrl(itemId), ItemManager.GetItemAudioPath(itemId), (HttpUtil.AsyncHttpDownloadCallback)null);
+                HttpUtil.AsyncHttpDownload(ItemManager.GetItemAudioUrl(itemId), ItemManager.GetItemAudioPath(itemId), null);
             }
             catch (Exception) { }
         }
